@@ -1387,29 +1387,30 @@ namespace SLib
         }
 
         /// <summary>
-        /// Writes the limit, the ranges and the loop flag in column order, with the flag as 1 or 0.
+        /// Writes the limit, the ranges, the loop flag and SortOldest in column order, with the flags
+        /// as 1 or 0.
         /// </summary>
         public static void InsertUnfollowConfig(UnfollowConfigModel config, AccountModel account)
         {
             string commandText, values;
-            commandText = "INSERT INTO " + UnfollowConfigs_TableName + "(AccountID, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax) VALUES(";
+            commandText = "INSERT INTO " + UnfollowConfigs_TableName + "(AccountID, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax, SortOldest) VALUES(";
 
             values =
-                $"'{account.Pk}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.Loop ? 1 : 0)}', '{config.LoopDelayMin}', '{config.LoopDelayMax}')";
+                $"'{account.Pk}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.Loop ? 1 : 0)}', '{config.LoopDelayMin}', '{config.LoopDelayMax}', @SortOldest)";
             commandText += values;
 
-            ExecuteCommand(commandText);
+            ExecuteCommand(commandText, new SQLiteParameter("@SortOldest", config.SortOldest ? 1 : 0));
         }
 
         /// <summary>
-        /// Overwrites the same six values that InsertUnfollowConfig writes.
+        /// Overwrites the same seven values that InsertUnfollowConfig writes.
         /// </summary>
         public static void UpdateUnfollowConfig(UnfollowConfigModel config, AccountModel account)
         {
             string commandText =
                 $"UPDATE {UnfollowConfigs_TableName} SET [Limit]='{config.Limit}', IntervalMin='{config.IntervalMin}', IntervalMax='{config.IntervalMax}', " +
-                $"Loop='{(config.Loop ? 1 : 0)}', LoopDelayMin='{config.LoopDelayMin}', LoopDelayMax='{config.LoopDelayMax}' WHERE AccountID='{account.Pk}'";
-            ExecuteCommand(commandText);
+                $"Loop='{(config.Loop ? 1 : 0)}', LoopDelayMin='{config.LoopDelayMin}', LoopDelayMax='{config.LoopDelayMax}', SortOldest=@SortOldest WHERE AccountID='{account.Pk}'";
+            ExecuteCommand(commandText, new SQLiteParameter("@SortOldest", config.SortOldest ? 1 : 0));
         }
 
         public static void DeleteUnfollowConfig(AccountModel account)

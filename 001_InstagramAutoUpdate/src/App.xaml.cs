@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace InstagramAutoUpdate
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ULib
+{
+    public enum LICENSE_STATUS
+    {
+        TRIAL,
+        EXPIRED,
+        ACTIVATED
+    }
+}
