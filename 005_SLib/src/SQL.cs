@@ -378,6 +378,7 @@ namespace SLib
                         config.TimeType = sqlReader.GetInt32(4);
                         config.IntervalMin = sqlReader.GetInt32(5);
                         config.IntervalMax = sqlReader.GetInt32(6);
+                        sqlReader.Close();
                         break;
                     }
                 }
@@ -702,6 +703,7 @@ namespace SLib
                         config.Loop = sqlReader.GetInt32(5) != 0;
                         config.LoopDelayMin = sqlReader.GetInt32(6);
                         config.LoopDelayMax = sqlReader.GetInt32(7);
+                        sqlReader.Close();
                         break;
                     }
                 }
@@ -798,6 +800,7 @@ namespace SLib
                         config.SendAfterFollow = sqlReader.GetInt32(2);
                         config.CheckInterval = sqlReader.GetInt32(3);
                         config.Message = sqlReader.GetString(4);
+                        sqlReader.Close();
                         break;
                     }
                 }
@@ -1076,6 +1079,7 @@ namespace SLib
                         config.LoopDelayMax = sqlReader.GetInt32(7);
                         config.NotCheckSent = sqlReader.GetInt32(8) != 0;
                         config.Message = sqlReader.GetString(9);
+                        sqlReader.Close();
                         break;
                     }
                 }
@@ -1217,6 +1221,7 @@ namespace SLib
                         config.Loop = sqlReader.GetInt32(11) != 0;
                         config.LoopDelayMin = sqlReader.GetInt32(12);
                         config.LoopDelayMax = sqlReader.GetInt32(13);
+                        sqlReader.Close();
                         break;
                     }
                 }
@@ -1359,6 +1364,7 @@ namespace SLib
                         config.LoopDelayMin = sqlReader.GetInt32(6);
                         config.LoopDelayMax = sqlReader.GetInt32(7);
                         config.SortOldest = sqlReader.GetInt32(8) != 0;
+                        sqlReader.Close();
                         break;
                     }
                 }
@@ -1459,6 +1465,7 @@ namespace SLib
                         config.Loop = sqlReader.GetInt32(7) != 0;
                         config.LoopDelayMin = sqlReader.GetInt32(8);
                         config.LoopDelayMax = sqlReader.GetInt32(9);
+                        sqlReader.Close();
                         break;
                     }
                 }
@@ -1674,6 +1681,7 @@ namespace SLib
                         config.IncludeLike = sqlReader.GetInt32(7) != 0;
                         config.IncludeSave = sqlReader.GetInt32(8) != 0;
                         config.Shuff = sqlReader.GetInt32(9) != 0;
+                        sqlReader.Close();
                         break;
                     }
                 }
@@ -1899,6 +1907,7 @@ namespace SLib
                         config.Loop = sqlReader.GetInt32(11) != 0;
                         config.LoopDelayMin = sqlReader.GetInt32(12);
                         config.LoopDelayMax = sqlReader.GetInt32(13);
+                        sqlReader.Close();
                         break;
                     }
                 }
