@@ -17,7 +17,7 @@ namespace LLib
         public static bool CheckLicenseKey(string license, string deviceId, out string message)
         {
             // ライセンス認証
-            var url = $"https://license-portal.example/license/api/check_license?key={ license }&code2={ deviceId }";
+            var url = $"{PortalUrl}license/api/check_license?key={ license }&code2={ deviceId }";
             try
             {
                 var response = Utilities.Request(url, Method.GET);
@@ -61,7 +61,7 @@ namespace LLib
         public static bool ResetLicenseKey(string license, string deviceId, out string message)
         {
             // ライセンス認証
-            var url = $"https://license-portal.example/license/api/reset_license?key={ license }&code2={ deviceId }";
+            var url = $"{PortalUrl}license/api/reset_license?key={ license }&code2={ deviceId }";
             try
             {
                 var response = Utilities.Request(url, Method.GET);
@@ -86,7 +86,7 @@ namespace LLib
         {
             // Only the machine name is escaped here. deviceId is placed into the query string as
             // given.
-            var url = $"https://license-portal.example/analytics/api/check_trial?device_id={deviceId}&edition={edition}&pc_name={Uri.EscapeDataString(Environment.MachineName)}";
+            var url = $"{PortalUrl}analytics/api/check_trial?device_id={deviceId}&edition={edition}&pc_name={Uri.EscapeDataString(Environment.MachineName)}";
             try
             {
                 var response = Utilities.Request(url, Method.GET);
@@ -104,7 +104,7 @@ namespace LLib
 
         public static JObject GetTrialSettings(string appName, long createdAt)
         {
-            var url = @"https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
+            var url = TrialSettingsUrl;
             var jsonObj = new JObject();
             jsonObj.Add("app_name", appName);
             jsonObj.Add("computer_name", Environment.MachineName);
@@ -130,14 +130,18 @@ namespace LLib
             }
         }
 
+        public static string PortalUrl = "https://license-portal.example/";
+
+        public static string TrialSettingsUrl = @"https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
+
         /// <summary>
         /// Public and mutable, so any caller can redirect where update files are resolved.
         /// </summary>
-        public static string BaseUrl = "https://license-portal.example/update_manager/uploads/";
+        public static string BaseUrl = PortalUrl + "update_manager/uploads/";
 
         public static JObject GetUpdate(int edition)
         {
-            var url = $"https://license-portal.example/update_manager/api/get_update?edition={edition}";
+            var url = $"{PortalUrl}update_manager/api/get_update?edition={edition}";
             try
             {
                 var response = Utilities.Request(url, Method.GET);
@@ -152,7 +156,7 @@ namespace LLib
 
         public static JObject GetConfig(string deviceId, int edition)
         {
-            var url = $"https://license-portal.example/analytics/api/update?device_id={deviceId}&edition={edition}";
+            var url = $"{PortalUrl}analytics/api/update?device_id={deviceId}&edition={edition}";
             try
             {
                 var response = Utilities.Request(url, Method.GET);
