@@ -1,3 +1,7 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
 namespace ILib
 {
     /// <summary>
@@ -7,6 +11,36 @@ namespace ILib
     {
         public string ImagePath;
         public string VideoPath;
+
+        /// <summary>
+        /// For a video (.mp4, .mov) the thumbnail is a JPEG of its first frame, made in the temp
+        /// folder by the ffmpeg program, found beside the exe or on PATH. When ffmpeg fails the
+        /// thumbnail file is missing and the upload fails.
+        /// </summary>
+        public static MEDIA_INFO FromFile(string path)
+        {
+            var extension = Path.GetExtension(path).ToLower();
+            if (extension != ".mp4" && extension != ".mov")
+                return new MEDIA_INFO { ImagePath = path };
+
+            var thumbnail = Path.Combine(Path.GetTempPath(), $"{Path.GetFileNameWithoutExtension(path)}_{Guid.NewGuid():N}.jpg");
+            var ffmpeg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.exe");
+            try
+            {
+                using (var process = Process.Start(new ProcessStartInfo
+                {
+                    FileName = File.Exists(ffmpeg) ? ffmpeg : "ffmpeg",
+                    Arguments = $"-y -loglevel error -i \"{path}\" -frames:v 1 \"{thumbnail}\"",
+                    UseShellExecute = false,
+                    CreateNoWindow = true
+                }))
+                {
+                    process.WaitForExit();
+                }
+            }
+            catch (Exception) { }
+            return new MEDIA_INFO { ImagePath = thumbnail, VideoPath = path };
+        }
     }
 
     /// <summary>
