@@ -278,8 +278,6 @@ namespace InstagramApiSharp.API
 
 namespace InstagramApiSharp.API.Builder
 {
-    using InstagramApiSharp.API;
-
     public class InstaApiBuilder
     {
         private UserSessionData User;
@@ -312,8 +310,6 @@ namespace InstagramApiSharp.API.Builder
 
 namespace InstagramApiSharp.API.Processors
 {
-    using InstagramApiSharp.API;
-
     public class UserProcessor
     {
         private readonly StandInApi Api;

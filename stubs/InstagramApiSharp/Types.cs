@@ -28,7 +28,7 @@ namespace InstagramApiSharp
         public T Value { get; set; }
         public ResultInfo Info { get; set; }
 
-        public static Result<T> Ok(T value) => new Result<T> { Succeeded = true, Value = value, Info = new ResultInfo { Message = "ok" } };
+        public static Result<T> Ok(T value) => new Result<T> { Succeeded = true, Value = value, Info = new ResultInfo { Message = "" } };
         public static Result<T> Fail(string message, T value = default(T)) => new Result<T> { Value = value, Info = new ResultInfo { Message = message } };
     }
 
