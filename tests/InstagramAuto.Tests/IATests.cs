@@ -294,10 +294,14 @@ namespace InstagramAuto.Tests
         {
             Write(new[] { Account(1, "alice"), Account(2, "bob") }, new[] { Media(10, 2, 500) });
             var ia = await SignIn("alice");
-            string photo = Path.Combine(dir, "a.jpg"), video = Path.Combine(dir, "v.mp4"), thumb = Path.Combine(dir, "v.jpg");
-            foreach (var file in new[] { photo, video, thumb })
-                File.WriteAllText(file, "data");
-            var clip = new MEDIA_INFO { ImagePath = thumb, VideoPath = video };
+            string photo = Path.Combine(dir, "a.jpg"), video = Path.Combine(dir, "v.mp4");
+            File.WriteAllText(photo, "data");
+            System.Diagnostics.Process.Start("ffmpeg", $"-loglevel error -f lavfi -i testsrc=duration=1:size=64x64:rate=1 \"{video}\"").WaitForExit();
+            // The post job's way: a photo as it is, a video with a JPEG of its first frame by ffmpeg.
+            Assert.Null(MEDIA_INFO.FromFile(photo).VideoPath);
+            var clip = MEDIA_INFO.FromFile(video);
+            Assert.Equal(video, clip.VideoPath);
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(clip.ImagePath).Take(2));
 
             Assert.True((await ia.UploadPhoto("photo", photo)).Result);
             Assert.True((await ia.UploadVideo("video", clip)).Result);
