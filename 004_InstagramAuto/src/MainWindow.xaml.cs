@@ -487,6 +487,27 @@ namespace InstagramAuto
             }
         }
 
+        /// <summary>
+        /// Every page of a list, following the cursor. A failed page is logged and ends the list.
+        /// </summary>
+        private async Task<List<T>> ReadAllPages<T>(Func<string, Task<ResultData<List<T>, string>>> readPage, Action<string> addLog, string error)
+        {
+            var list = new List<T>();
+            string nextMaxId = null;
+            do
+            {
+                var page = await readPage(nextMaxId);
+                if (page.Result == null)
+                {
+                    addLog(error + " - " + page.Error);
+                    break;
+                }
+                list.AddRange(page.Result);
+                nextMaxId = page.Result2;
+            } while (!string.IsNullOrEmpty(nextMaxId));
+            return list;
+        }
+
         private void PostTab_IsRunningChanged(object sender, EventArgs e)
         {
             if (UCPostTab.IsRunning)
@@ -592,19 +613,7 @@ namespace InstagramAuto
 
             if (tab.MediasList.Count == 0)
             {
-                string nextMaxId = null;
-                do
-                {
-                    var page = await Insta.GetUserMediaById(Account.Pk, nextMaxId);
-                    if (page.Result == null)
-                    {
-                        tab.AddLog("ポストの取得に失敗しました - " + page.Error);
-                        break;
-                    }
-                    tab.MediasList.AddRange(page.Result);
-                    nextMaxId = page.Result2;
-                } while (!string.IsNullOrEmpty(nextMaxId));
-
+                tab.MediasList.AddRange(await ReadAllPages(next => Insta.GetUserMediaById(Account.Pk, next), tab.AddLog, "ポストの取得に失敗しました"));
                 if (tab.MediasList.Count == 0)
                 {
                     tab.AddLog("削除するポストはありません");
@@ -728,19 +737,7 @@ namespace InstagramAuto
             // Following comes newest first, so oldest first is the reversed list.
             if (tab.UsersList.Count == 0)
             {
-                string nextMaxId = null;
-                do
-                {
-                    var page = await Insta.GetUserFollowingById(Account.Pk, nextMaxId);
-                    if (page.Result == null)
-                    {
-                        tab.AddLog("フォロー中ユーザーの取得に失敗しました - " + page.Error);
-                        break;
-                    }
-                    tab.UsersList.AddRange(page.Result);
-                    nextMaxId = page.Result2;
-                } while (!string.IsNullOrEmpty(nextMaxId));
-
+                tab.UsersList.AddRange(await ReadAllPages(next => Insta.GetUserFollowingById(Account.Pk, next), tab.AddLog, "フォロー中ユーザーの取得に失敗しました"));
                 if (tab.Config.SortOldest)
                     tab.UsersList.Reverse();
                 if (tab.UsersList.Count == 0)
