@@ -3,6 +3,7 @@
  * last one given when the clock has not moved, since SQL finds their rows by it.
  */
 using System;
+using ULib;
 
 namespace MLib
 {
@@ -15,7 +16,7 @@ namespace MLib
         {
             lock (Lock)
             {
-                Last = Math.Max(Last + 1, (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds);
+                Last = Math.Max(Last + 1, Utilities.GetLongTimestamp());
                 return Last;
             }
         }
