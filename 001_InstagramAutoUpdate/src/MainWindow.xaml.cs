@@ -29,6 +29,7 @@ namespace InstagramAutoUpdate
         private string WorkDirectory = "";
         private bool IsDownloading;
         private int DownloadedCount;
+        private bool IsDownloadFailed;
 
         public MainWindow()
         {
@@ -113,6 +114,7 @@ namespace InstagramAutoUpdate
         private void Initialize()
         {
             ConfigAppMode();                             // アプリを識別する。
+            if (Mutex == null) { return; }               // 既に実行中の場合は何もしない。
             WorkDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             UpdateTimer.Elapsed += UpdateTimer_Elapsed;  // 更新状態処理用のタイマーのイベント割り当て
             UpdateTimer.Start();
@@ -199,6 +201,7 @@ namespace InstagramAutoUpdate
         private void DownloadFiles(JArray files)
         {
             DownloadedCount = 0;
+            IsDownloadFailed = false;
             this.Dispatcher.Invoke(() =>
             {
                 PgbUpdate.Maximum = 100 * files.Count; // プログレスバーの最大値を変更する。
@@ -227,7 +230,7 @@ namespace InstagramAutoUpdate
             this.Dispatcher.Invoke(() =>
             {
                 PgbUpdate.Value = PgbUpdate.Maximum;
-                LsbUpdate.ScrollIntoView(LbiUpdateSuccess);
+                LsbUpdate.ScrollIntoView(IsDownloadFailed ? LbiUpdateError : LbiUpdateSuccess);
             });
         }
 
@@ -256,6 +259,7 @@ namespace InstagramAutoUpdate
 
         private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            IsDownloadFailed |= e.Error != null;
             IsDownloading = false;
             DownloadedCount++;
         }

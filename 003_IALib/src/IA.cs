@@ -1135,6 +1135,11 @@ namespace IALib
 
             // Fetches the account's current story items by numeric user id.
             var story = await InstaApi.StoryProcessor.GetUserStoryAsync(userId);
+            if (!story.Succeeded)
+            {
+                LOG.AppendLog(string.Format("GetUserStory() - {0}", story.Info.Message));
+                return null;
+            }
 
             Newtonsoft.Json.Linq.JArray storyList = new Newtonsoft.Json.Linq.JArray();
             

@@ -1,7 +1,7 @@
 /*
  * Keeps an activity log, newest first and capped at MAX_LOG entries, plus a banner ad shown only
- * to unlicensed users. AddLog may be called from any thread: callers are serialised by a lock and
- * the change is applied on the UI thread. The list is bound to the view once the control has
+ * to unlicensed users. AddLog may be called from any thread: the change is applied on the UI
+ * thread, under the same lock as clearing. The list is bound to the view once the control has
  * loaded.
  */
 using System;
@@ -43,9 +43,9 @@ namespace InstagramAuto
 		#region Public関数
 		public void AddLog(string history)
 		{
-			lock (LogObject)
+			Dispatcher.Invoke(() =>
 			{
-				Dispatcher.Invoke(() =>
+				lock (LogObject)
 				{
 					// New entries go to index 0 and the oldest are trimmed from the end. With 2000
 					// entries, adding one gives 2001 and the last is removed.
@@ -58,8 +58,8 @@ namespace InstagramAuto
 					{
 						LogsList.RemoveAt(LogsList.Count - 1);
 					}
-				});
-			}
+				}
+			});
 		}
 
 

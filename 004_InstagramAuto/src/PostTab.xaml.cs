@@ -259,7 +259,7 @@ namespace InstagramAuto
             List<string> lines = new List<string>();
             lines.Add(@"テキスト,メディア");
 
-            foreach (var post in PostsList)
+            foreach (var post in Dispatcher.Invoke(() => PostsList.ToList()))
             {
                 List<string> values = new List<string>();
 
@@ -472,11 +472,11 @@ namespace InstagramAuto
 
         private void BtnConfirmPosts_Click(object sender, RoutedEventArgs e)
         {
-            // Goes through PostsList on a worker thread. Posts with no media are silently left in
-            // edit mode. IsEditing is set on the UI thread because the bound triggers depend on
-            // it, while PostUpdated fires on the worker thread.
+            // Goes through a copy of PostsList, taken on the UI thread, on a worker thread. Posts
+            // with no media are silently left in edit mode. IsEditing is set on the UI thread
+            // because the bound triggers depend on it, while PostUpdated fires on the worker thread.
             new Thread(() => {
-                foreach (var post in PostsList)
+                foreach (var post in Dispatcher.Invoke(() => PostsList.ToList()))
                 {
                     if (string.IsNullOrEmpty(post.Medias))
                     {

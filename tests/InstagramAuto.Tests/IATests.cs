@@ -262,6 +262,7 @@ namespace InstagramAuto.Tests
             Assert.False((await ia.GetFriendshipStatus(2)).Following);
             Assert.Empty(Read()["accounts"][0]["following"]);
             Assert.False(await ia.FollowUser(9));
+            Assert.Null(await ia.GetUserStory(9));
         }
 
         [Fact]
