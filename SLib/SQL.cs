@@ -295,14 +295,10 @@ namespace SLib
         /// </summary>
         public static void InsertAccount(AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + Accounts_TableName + "(UserID, Username, Password, FullName, ProfilePicture) VALUES(";
-
             // Only the numeric Pk is inlined. The four text values are bound as @-parameters, with
             // null replaced by an empty string, so quotes inside them need no escaping.
-            values =
+            string commandText = "INSERT INTO " + Accounts_TableName + "(UserID, Username, Password, FullName, ProfilePicture) VALUES(" +
                 $"'{account.Pk}', @Username, @Password, @FullName, @ProfilePicture)";
-            commandText += values;
 
             ExecuteCommand(commandText,
                 new SQLiteParameter("@Username", account.Username ?? string.Empty),
@@ -416,12 +412,8 @@ namespace SLib
         /// </summary>
         public static void InsertPostConfig(PostConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + PostConfigs_TableName + "(AccountID, Shuff, Loop, TimeType, IntervalMin, IntervalMax) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + PostConfigs_TableName + "(AccountID, Shuff, Loop, TimeType, IntervalMin, IntervalMax) VALUES(" +
                 $"'{account.Pk}', '{(config.Shuff ? 1 : 0)}', '{(config.Loop ? 1 : 0)}', '{config.TimeType}', '{config.IntervalMin}', '{config.IntervalMax}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -516,11 +508,8 @@ namespace SLib
         /// </summary>
         public static void InsertSchedule(ScheduleModel schedule, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + Schedules_TableName + "(Timestamp, AccountID, Time) VALUES(";
-
-            values = $"'{schedule.Timestamp}', '{account.Pk}', '{Utilities.GetLongTimestamp(schedule.Time)}')";
-            commandText += values;
+            string commandText = "INSERT INTO " + Schedules_TableName + "(Timestamp, AccountID, Time) VALUES(" +
+                $"'{schedule.Timestamp}', '{account.Pk}', '{Utilities.GetLongTimestamp(schedule.Time)}')";
 
             ExecuteCommand(commandText);
         }
@@ -612,12 +601,8 @@ namespace SLib
         /// </summary>
         public static void InsertPost(PostModel post, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + Posts_TableName + "(Timestamp, AccountID, Text, Medias) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + Posts_TableName + "(Timestamp, AccountID, Text, Medias) VALUES(" +
                 $"'{post.Timestamp}', '{account.Pk}', '{Escape(post.Text)}', '{Escape(post.Medias)}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -737,12 +722,8 @@ namespace SLib
         /// </summary>
         public static void InsertDelPostConfig(DelPostConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + DelPostConfigs_TableName + "(AccountID, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + DelPostConfigs_TableName + "(AccountID, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax) VALUES(" +
                 $"'{account.Pk}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.Loop ? 1 : 0)}', '{config.LoopDelayMin}', '{config.LoopDelayMax}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -834,12 +815,8 @@ namespace SLib
         /// </summary>
         public static void InsertDMMonitorConfig(DMMonitorConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + DMMonitorConfigs_TableName + "(AccountID, SendAfterFollow, CheckInterval, Message) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + DMMonitorConfigs_TableName + "(AccountID, SendAfterFollow, CheckInterval, Message) VALUES(" +
                 $"'{account.Pk}', '{config.SendAfterFollow}', '{config.CheckInterval}', '{Escape(config.Message)}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -1047,8 +1024,7 @@ namespace SLib
         /// </summary>
         private static void CreateDMFollowerConfigsTable()
         {
-            string commandText;
-            commandText = "CREATE TABLE IF NOT EXISTS " + DMFollowerConfigs_TableName +
+            string commandText = "CREATE TABLE IF NOT EXISTS " + DMFollowerConfigs_TableName +
                                  " ([ID] INTEGER PRIMARY KEY UNIQUE, [AccountID] INTEGER, [Limit] INTEGER, [IntervalMin] INTEGER, [IntervalMax] INTEGER, [Loop] INTEGER, [LoopDelayMin] INTEGER, [LoopDelayMax] INTEGER, [NotCheckSent] INTEGER, [Message] TEXT)";
             ExecuteCommand(commandText);
         }
@@ -1112,12 +1088,8 @@ namespace SLib
         /// </summary>
         public static void InsertDMFollowerConfig(DMFollowerConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + DMFollowerConfigs_TableName + "(AccountID, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax, NotCheckSent, Message) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + DMFollowerConfigs_TableName + "(AccountID, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax, NotCheckSent, Message) VALUES(" +
                 $"'{account.Pk}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.Loop ? 1 : 0)}', '{config.LoopDelayMin}', '{config.LoopDelayMax}', '{(config.NotCheckSent ? 1 : 0)}', '{Escape(config.Message)}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -1256,12 +1228,8 @@ namespace SLib
         /// </summary>
         public static void InsertFollowConfig(FollowConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + FollowConfigs_TableName + "(AccountID, Type, Hashtag, Users, URL, [Limit], IntervalMin, IntervalMax, SkipFollowed, SkipPrivate, Loop, LoopDelayMin, LoopDelayMax) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + FollowConfigs_TableName + "(AccountID, Type, Hashtag, Users, URL, [Limit], IntervalMin, IntervalMax, SkipFollowed, SkipPrivate, Loop, LoopDelayMin, LoopDelayMax) VALUES(" +
                 $"'{account.Pk}', '{config.Type}', '{Escape(config.Hashtag)}', '{Escape(string.Join(Environment.NewLine, config.Users))}', '{Escape(config.URL)}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.SkipFollowed ? 1 : 0)}', '{(config.SkipPrivate ? 1 : 0)}', '{(config.Loop ? 1 : 0)}', '{config.LoopDelayMin}', '{config.LoopDelayMax}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -1398,12 +1366,8 @@ namespace SLib
         /// </summary>
         public static void InsertUnfollowConfig(UnfollowConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + UnfollowConfigs_TableName + "(AccountID, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax, SortOldest) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + UnfollowConfigs_TableName + "(AccountID, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax, SortOldest) VALUES(" +
                 $"'{account.Pk}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.Loop ? 1 : 0)}', '{config.LoopDelayMin}', '{config.LoopDelayMax}', @SortOldest)";
-            commandText += values;
 
             ExecuteCommand(commandText, new SQLiteParameter("@SortOldest", config.SortOldest ? 1 : 0));
         }
@@ -1502,12 +1466,8 @@ namespace SLib
         /// </summary>
         public static void InsertCommentConfig(CommentConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + CommentConfigs_TableName + "(AccountID, Hashtag, [Limit], IntervalMin, IntervalMax, Shuff, Loop, LoopDelayMin, LoopDelayMax) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + CommentConfigs_TableName + "(AccountID, Hashtag, [Limit], IntervalMin, IntervalMax, Shuff, Loop, LoopDelayMin, LoopDelayMax) VALUES(" +
                 $"'{account.Pk}', '{Escape(config.Hashtag)}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.Shuff ? 1 : 0)}', '{(config.Loop ? 1 : 0)}', '{config.LoopDelayMin}', '{config.LoopDelayMax}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -1594,12 +1554,8 @@ namespace SLib
         /// </summary>
         public static void InsertComment(CommentModel comment, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + Comments_TableName + "(Timestamp, AccountID, Text) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + Comments_TableName + "(Timestamp, AccountID, Text) VALUES(" +
                 $"'{comment.Timestamp}', '{account.Pk}', '{Escape(comment.Text)}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -1718,12 +1674,8 @@ namespace SLib
         /// </summary>
         public static void InsertCommentUserPostConfig(CommentUserPostConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + CommentUserPostConfigs_TableName + "(AccountID, Users, MonitoringInterval, [Limit], IntervalMin, IntervalMax, IncludeLike, IncludeSave, Shuff) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + CommentUserPostConfigs_TableName + "(AccountID, Users, MonitoringInterval, [Limit], IntervalMin, IntervalMax, IncludeLike, IncludeSave, Shuff) VALUES(" +
                 $"'{account.Pk}', '{Escape(string.Join(Environment.NewLine, config.Users))}', '{config.MonitoringInterval}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.IncludeLike ? 1 : 0)}', '{(config.IncludeSave ? 1 : 0)}', '{(config.Shuff ? 1 : 0)}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -1815,12 +1767,8 @@ namespace SLib
 
         public static void InsertCommentUserPost(CommentModel comment, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + CommentUserPosts_TableName + "(Timestamp, AccountID, Text) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + CommentUserPosts_TableName + "(Timestamp, AccountID, Text) VALUES(" +
                 $"'{comment.Timestamp}', '{account.Pk}', '{Escape(comment.Text)}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
@@ -1945,12 +1893,8 @@ namespace SLib
         /// </summary>
         public static void InsertLikeConfig(LikeConfigModel config, AccountModel account)
         {
-            string commandText, values;
-            commandText = "INSERT INTO " + LikeConfigs_TableName + "(AccountID, Type, Hashtag, UserHashtag, LikesPerUser, URL, LikerPosts, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax) VALUES(";
-
-            values =
+            string commandText = "INSERT INTO " + LikeConfigs_TableName + "(AccountID, Type, Hashtag, UserHashtag, LikesPerUser, URL, LikerPosts, [Limit], IntervalMin, IntervalMax, Loop, LoopDelayMin, LoopDelayMax) VALUES(" +
                 $"'{account.Pk}', '{config.Type}', '{Escape(config.Hashtag)}', '{Escape(config.UserHashtag)}', '{config.LikesPerUser}', '{Escape(config.URL)}', '{Escape(string.Join(Environment.NewLine, config.LikerPosts))}', '{config.Limit}', '{config.IntervalMin}', '{config.IntervalMax}', '{(config.Loop ? 1:0)}', '{config.LoopDelayMin}', '{config.LoopDelayMax}')";
-            commandText += values;
 
             ExecuteCommand(commandText);
         }
