@@ -60,7 +60,7 @@ namespace IALib
 
         //
         /// <summary>
-        /// Contructor
+        /// Constructor
         /// </summary>
         public IA() { }
 
@@ -216,7 +216,7 @@ namespace IALib
 
         //
         /// <summary>
-        /// Request to send a code to the eamil
+        /// Request to send a code to the email
         /// </summary>
         /// <param name="replayChallenge"></param>
         /// <returns></returns>
@@ -306,10 +306,10 @@ namespace IALib
             if (InstaApi == null)
                 return new ResultData<int>() { Result = (int)InstaLoginTwoFactorResult.Exception, Error = "InstaApi is null" };
 
-            var challengeResult = await InstaApi.TwoFactorLoginAsync(code);
-            if (!challengeResult.Succeeded)
+            var twoFactorResult = await InstaApi.TwoFactorLoginAsync(code);
+            if (!twoFactorResult.Succeeded)
             {
-                LOG.AppendLog(string.Format("TwoFactorLogin() - {0}", challengeResult.Info.Message));
+                LOG.AppendLog(string.Format("TwoFactorLogin() - {0}", twoFactorResult.Info.Message));
             }
             else
             {
@@ -318,7 +318,7 @@ namespace IALib
                 UpdateAccountInfo();
                 SaveSession();
             }
-            return new ResultData<int>() { Result = (int)challengeResult.Value, Error = challengeResult.Info.Message };
+            return new ResultData<int>() { Result = (int)twoFactorResult.Value, Error = twoFactorResult.Info.Message };
         }
 
         //
@@ -778,10 +778,10 @@ namespace IALib
                 return null;
 
             // One request returns the statuses for all the given ids.
-            var statusses = await InstaApi.UserProcessor.GetFriendshipStatusesAsync(userIds);
-            if (!statusses.Succeeded)
+            var statuses = await InstaApi.UserProcessor.GetFriendshipStatusesAsync(userIds);
+            if (!statuses.Succeeded)
             {
-                LOG.AppendLog(string.Format("GetFriendshipStatuses() - {0}", statusses.Info.Message));
+                LOG.AppendLog(string.Format("GetFriendshipStatuses() - {0}", statuses.Info.Message));
                 return null;
             }
 
@@ -789,7 +789,7 @@ namespace IALib
 
             // Each status carries its own Pk, which is how callers match results to the ids they
             // asked for. FollowedBy, Blocking and Muting are not set here.
-            foreach (var friendship in statusses.Value)
+            foreach (var friendship in statuses.Value)
                 list.Add(new FriendshipStatus
                 {
                     Pk = friendship.Pk,
@@ -815,10 +815,10 @@ namespace IALib
 
             // Only success is reported. The library message goes to the log and is not returned,
             // unlike in UnfollowUser.
-            var user = await InstaApi.UserProcessor.FollowUserAsync(userId);
-            if (!user.Succeeded)
+            var result = await InstaApi.UserProcessor.FollowUserAsync(userId);
+            if (!result.Succeeded)
             {
-                LOG.AppendLog(string.Format("FollowUser() - {0}", user.Info.Message));
+                LOG.AppendLog(string.Format("FollowUser() - {0}", result.Info.Message));
                 return false;
             }
 
@@ -835,15 +835,15 @@ namespace IALib
             if (InstaApi == null)
                 return new ResultData<bool>(false, "InstaApi is null");
 
-            var user = await InstaApi.UserProcessor.UnFollowUserAsync(userId);
-            if (!user.Succeeded)
+            var result = await InstaApi.UserProcessor.UnFollowUserAsync(userId);
+            if (!result.Succeeded)
             {
-                LOG.AppendLog(string.Format("UnfollowUser() - {0}", user.Info.Message));
+                LOG.AppendLog(string.Format("UnfollowUser() - {0}", result.Info.Message));
             }
 
             // Returns the success flag and the message on both paths, so the caller can show why
             // an unfollow failed.
-            return new ResultData<bool>(user.Succeeded, user.Info.Message);
+            return new ResultData<bool>(result.Succeeded, result.Info.Message);
         }
 
         //  
@@ -857,10 +857,10 @@ namespace IALib
                 return false;
 
             // Likes the post with the given media id. Failure is logged and returned as false.
-            var media = await InstaApi.MediaProcessor.LikeMediaAsync(mediaId);
-            if (!media.Succeeded)
+            var result = await InstaApi.MediaProcessor.LikeMediaAsync(mediaId);
+            if (!result.Succeeded)
             {
-                LOG.AppendLog(string.Format("LikeMedia() - {0}", media.Info.Message));
+                LOG.AppendLog(string.Format("LikeMedia() - {0}", result.Info.Message));
                 return false;
             }
 
@@ -874,10 +874,10 @@ namespace IALib
 
             // Adds the post to the account's saved items, with the same false-on-failure handling
             // as LikeMedia.
-            var media = await InstaApi.MediaProcessor.SaveMediaAsync(mediaId);
-            if (!media.Succeeded)
+            var result = await InstaApi.MediaProcessor.SaveMediaAsync(mediaId);
+            if (!result.Succeeded)
             {
-                LOG.AppendLog(string.Format("SaveMedia() - {0}", media.Info.Message));
+                LOG.AppendLog(string.Format("SaveMedia() - {0}", result.Info.Message));
                 return false;
             }
 
@@ -950,7 +950,7 @@ namespace IALib
 
         //
         /// <summary>
-        /// Upload phothp
+        /// Upload photo
         /// </summary>
         /// <param name="text"></param>
         /// <param name="photo"></param>
@@ -1032,7 +1032,7 @@ namespace IALib
                 return new ResultData<bool> { Result = false, Error = "写真やビデオはありません" };
 
             var uploadMedias = new List<InstaAlbumUpload>();
-            bool bVideoOk = false;
+            bool bHasVideo = false;
 
             foreach (MEDIA_INFO media in medias)
             {
@@ -1066,13 +1066,13 @@ namespace IALib
                         }
                     });
                     // A single video is enough to choose the longer delay for the whole album.
-                    bVideoOk = true;
+                    bHasVideo = true;
                 }
             }
 
             // Uses 10 to 15 seconds when the album holds any video, and 1 to 5 seconds when it
             // holds only photos.
-            if (bVideoOk)
+            if (bHasVideo)
                 InstaApi.SetRequestDelay(RequestDelay.FromSeconds(10, 15));
             else
                 InstaApi.SetRequestDelay(RequestDelay.FromSeconds(1, 5));
@@ -1128,7 +1128,7 @@ namespace IALib
         /// </summary>
         /// <param name="userId"></param>
         /// <returns></returns>
-        public async Task<Newtonsoft.Json.Linq.JArray> GetUserStory(long userId)
+        public async Task<JArray> GetUserStory(long userId)
         {
             if (InstaApi == null)
                 return null;
@@ -1141,24 +1141,24 @@ namespace IALib
                 return null;
             }
 
-            Newtonsoft.Json.Linq.JArray storyList = new Newtonsoft.Json.Linq.JArray();
+            JArray storyList = new JArray();
             
             // Each story item becomes one JSON object holding its image links, its video links and
             // its expiry time.
             foreach (var item in story.Value.Items)
             {
-                Newtonsoft.Json.Linq.JArray imgs = new Newtonsoft.Json.Linq.JArray();
+                JArray imgs = new JArray();
                 // Every image URI of the item is kept, not just one.
                 foreach (var img in item.ImageList)
                     imgs.Add(img.Uri);
                 
-                Newtonsoft.Json.Linq.JArray videos = new Newtonsoft.Json.Linq.JArray();
+                JArray videos = new JArray();
                 foreach (var video in item.VideoList)
                     videos.Add(video.Uri);
 
                 // expired_at is converted to the machine's local time and written as
                 // year-month-day and 24-hour hours:minutes:seconds.
-                Newtonsoft.Json.Linq.JObject obj = new Newtonsoft.Json.Linq.JObject() {
+                JObject obj = new JObject() {
                     { "image", imgs },
                     { "videos", videos },
                     { "expired_at", item.ExpiringAt.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss") },
@@ -1198,14 +1198,14 @@ namespace IALib
         {
             // The path is the lowercased Username plus .bin inside SessionDir, so names that
             // differ only in case share one session file.
-            var dir = Path.Combine(SessionDir, $"{Username.ToLower()}.bin");
+            var path = Path.Combine(SessionDir, $"{Username.ToLower()}.bin");
             try
             {
-                if (File.Exists(dir))
+                if (File.Exists(path))
                 {
                     // load session file if exists
                     Console.WriteLine("Loading state from file");
-                    using (var fs = File.OpenRead(dir))
+                    using (var fs = File.OpenRead(path))
                     {
                         // Replaces the client's state with the saved one, including whether it is
                         // authenticated.
@@ -1232,12 +1232,12 @@ namespace IALib
             if (InstaApi == null)
                 return;
 
-            var dir = Path.Combine(SessionDir, $"{Username.ToLower()}.bin");
+            var path = Path.Combine(SessionDir, $"{Username.ToLower()}.bin");
             // Gets the client's serialized state, including cookies and the signed-in user, as a
             // stream.
             var state = InstaApi.GetStateDataAsStream();
             // File.Create overwrites any earlier session for this name.
-            using (var fileStream = File.Create(dir))
+            using (var fileStream = File.Create(path))
             {
                 // CopyTo copies from the stream's current position, so rewinding to the start
                 // makes sure the whole state is written.
