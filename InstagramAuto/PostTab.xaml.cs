@@ -184,8 +184,8 @@ namespace InstagramAuto
             {
                 // A schedule still in edit mode does not count here, so a list whose only entry is
                 // still being edited fails this check.
-                var schedules = SchedulesList.Count(s => !s.IsEditing);
-                if (schedules == 0)
+                var scheduleCount = SchedulesList.Count(s => !s.IsEditing);
+                if (scheduleCount == 0)
                 {
                     error = "スケジュールはありません";
                     return false;
@@ -218,12 +218,12 @@ namespace InstagramAuto
             });
 
             string[][] csvData = CSV.ReadFromFile(fileName, true, "UTF-8");
-            foreach (var val in csvData)
+            foreach (var row in csvData)
             {
-                if (val.Length >= 2)
+                if (row.Length >= 2)
                 {
-                    var text = val[0];
-                    var medias = val[1];
+                    var text = row[0];
+                    var medias = row[1];
 
                     if (!string.IsNullOrEmpty(medias))
                     {
